@@ -1,0 +1,48 @@
+using System.ComponentModel;
+using Brirodor.Interop.Wpd;
+using Brirodor.Mvvm.ViewModel;
+
+namespace Brirodor.MobileControl2.Update.ViewModel
+{
+    /// <summary>
+    /// View model to download packages from the specified repository.
+    /// </summary>
+    public abstract class DownloadPackagesViewModelBase : ViewModelBase
+    {
+        private BackgroundWorker worker;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DownloadPackagesViewModelBase"/> class.
+        /// </summary>
+        /// <param name="repository">The repository.</param>
+        /// <param name="deviceManager">The device manager.</param>
+        protected DownloadPackagesViewModelBase(PackageRepository repository,
+            PortableDeviceManager deviceManager)
+        {
+            worker = new BackgroundWorker();
+            worker.DoWork += (s, e) =>
+            {
+                e.Result = repository.GetPackages();
+            };
+            worker.RunWorkerCompleted += (s, e) =>
+            {
+                OnDownloadFinished(e.Result as AndroidPackageCollection, deviceManager);
+            };
+        }
+
+        /// <summary>
+        /// Starts this instance.
+        /// </summary>
+        public void Start()
+        {
+            worker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// Called when packages were successfully downloaded.
+        /// </summary>
+        /// <param name="packages">Collection of downloaded packages.</param>
+        /// <param name="deviceManager">Device manager supplied to constructor.</param>
+        protected abstract void OnDownloadFinished(AndroidPackageCollection packages, PortableDeviceManager deviceManager);
+    }
+}
