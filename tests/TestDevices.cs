@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Brirodor.Tests
+{
+    /// <summary>
+    /// Devices for the WPD stand-in: folders in a temporary WPD_DEVICES directory. The variable is
+    /// process-wide, so every test class that uses it joins the "Devices" collection.
+    /// </summary>
+    public sealed class TestDevices : IDisposable
+    {
+        public TestDevices()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "wpd-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Root);
+            Environment.SetEnvironmentVariable("WPD_DEVICES", Root);
+        }
+
+        public string Root { get; private set; }
+
+        /// <summary>
+        /// Makes a device, its storage and the given folders in it; the device appears whole.
+        /// </summary>
+        public string Plug(string id, string description, string storage, params string[] folders)
+        {
+            string staging = Path.Combine(Path.GetTempPath(), "wpd-" + Guid.NewGuid().ToString("N"));
+            foreach (string folder in folders)
+            {
+                Directory.CreateDirectory(Path.Combine(staging, storage, folder));
+            }
+            Directory.CreateDirectory(Path.Combine(staging, storage));
+            File.WriteAllText(Path.Combine(staging, "device.xml"), string.Format(
+                "<device manufacturer=\"BRIRODOR\" description=\"{0}\" friendlyName=\"{1} handheld\"/>", description, id));
+
+            string path = Path.Combine(Root, id);
+            Directory.Move(staging, path);
+            return path;
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("WPD_DEVICES", null);
+            Directory.Delete(Root, true);
+        }
+    }
+
+    [CollectionDefinition("Devices", DisableParallelization = true)]
+    public class DevicesCollection
+    {
+    }
+}
