@@ -26,7 +26,8 @@ namespace Brirodor.MobileControl2.Update.ViewModel
             };
             worker.RunWorkerCompleted += (s, e) =>
             {
-                OnDownloadFinished(e.Result as AndroidPackageCollection, deviceManager);
+                // e.Result throws when DoWork failed; no packages are handed on then.
+                OnDownloadFinished(e.Error == null ? e.Result as AndroidPackageCollection : null, deviceManager);
             };
         }
 
