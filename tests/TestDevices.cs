@@ -1,28 +1,31 @@
 using System;
 using System.IO;
+using Brirodor.Interop.Wpd;
 using Xunit;
 
 namespace Brirodor.Tests
 {
     /// <summary>
-    /// Devices for the WPD stand-in: folders in a temporary WPD_DEVICES directory. The variable is
-    /// process-wide, so every test class that uses it joins the "Devices" collection.
+    /// Base of the tests on devices of the WPD stand-in: folders in a temporary WPD_DEVICES
+    /// directory, seen through a device manager. The variable is process-wide, so every test class
+    /// that derives from this joins the "Devices" collection.
     /// </summary>
-    public sealed class TestDevices : IDisposable
+    public abstract class TestDevices : IDisposable
     {
-        public TestDevices()
+        protected readonly string Root = Path.Combine(Path.GetTempPath(), "wpd-" + Guid.NewGuid().ToString("N"));
+        protected readonly PortableDeviceManager manager;
+
+        protected TestDevices()
         {
-            Root = Path.Combine(Path.GetTempPath(), "wpd-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
             Environment.SetEnvironmentVariable("WPD_DEVICES", Root);
+            manager = new PortableDeviceManager();
         }
-
-        public string Root { get; private set; }
 
         /// <summary>
         /// Makes a device, its storage and the given folders in it; the device appears whole.
         /// </summary>
-        public string Plug(string id, string description, string storage, params string[] folders)
+        protected string Plug(string id, string description, string storage, params string[] folders)
         {
             string staging = Path.Combine(Path.GetTempPath(), "wpd-" + Guid.NewGuid().ToString("N"));
             foreach (string folder in folders)
@@ -40,6 +43,7 @@ namespace Brirodor.Tests
 
         public void Dispose()
         {
+            manager.Dispose();
             Environment.SetEnvironmentVariable("WPD_DEVICES", null);
             Directory.Delete(Root, true);
         }

@@ -8,26 +8,17 @@ using Xunit;
 namespace Brirodor.Tests.MobileControl2
 {
     [Collection("Devices")]
-    public class PortableDeviceHelperTests : IDisposable
+    public class PortableDeviceHelperTests : TestDevices
     {
-        private readonly TestDevices devices = new TestDevices();
-        private readonly PortableDeviceManager manager = new PortableDeviceManager();
-
-        public void Dispose()
-        {
-            manager.Dispose();
-            devices.Dispose();
-        }
-
         [Fact]
         public async Task WaitForDeviceReturnsTheAcceptedDeviceOncePluggedIn()
         {
-            devices.Plug("USB#other", "Other", "Internal");
+            Plug("USB#other", "Other", "Internal");
             Task<PortableDevice> waiting = Task.Run(() => PortableDeviceHelper.WaitForDevice(
                 CancellationToken.None, manager, d => d.Description == "MC2"));
 
             Assert.NotSame(waiting, await Task.WhenAny(waiting, Task.Delay(500)));
-            devices.Plug("USB#mc2", "MC2", "Internal");
+            Plug("USB#mc2", "MC2", "Internal");
 
             Assert.Same(waiting, await Task.WhenAny(waiting, Task.Delay(10000)));
             Assert.Equal("USB#mc2", (await waiting).PnpDeviceID);

@@ -8,21 +8,12 @@ using Xunit;
 namespace Brirodor.Tests.Wpd
 {
     [Collection("Devices")]
-    public class PortableDeviceTests : IDisposable
+    public class PortableDeviceTests : TestDevices
     {
-        private readonly TestDevices devices = new TestDevices();
-        private readonly PortableDeviceManager manager = new PortableDeviceManager();
-
-        public void Dispose()
-        {
-            manager.Dispose();
-            devices.Dispose();
-        }
-
         [Fact]
         public void ManagerListsConnectedDevicesWithTheirProperties()
         {
-            string first = devices.Plug("USB#first", "MC2", "Internal");
+            string first = Plug("USB#first", "MC2", "Internal");
             manager.RefreshDeviceList();
 
             PortableDevice device = manager.GetDevices().Single();
@@ -31,7 +22,7 @@ namespace Brirodor.Tests.Wpd
             Assert.Equal("MC2", device.Description);
             Assert.Equal("USB#first handheld", device.FriendlyName);
 
-            devices.Plug("USB#second", "MC3", "Internal");
+            Plug("USB#second", "MC3", "Internal");
             Directory.Delete(first, true);
             Assert.Equal("USB#first", manager.GetDevices().Single().PnpDeviceID);
 
@@ -45,7 +36,7 @@ namespace Brirodor.Tests.Wpd
         [Fact]
         public void OpenedDeviceShowsTheFoldersOfItsFirstStorage()
         {
-            devices.Plug("USB#dev", "MC2", "Internal", "ApkInstall", "Music");
+            Plug("USB#dev", "MC2", "Internal", "ApkInstall", "Music");
             manager.RefreshDeviceList();
             PortableDevice device = manager.GetDevices().Single();
 
@@ -66,7 +57,7 @@ namespace Brirodor.Tests.Wpd
         [Fact]
         public void UploadAddsAFileAndDeleteRemovesIt()
         {
-            string path = devices.Plug("USB#dev", "MC2", "Internal", "ApkInstall");
+            string path = Plug("USB#dev", "MC2", "Internal", "ApkInstall");
             manager.RefreshDeviceList();
             PortableDevice device = manager.GetDevices().Single();
             device.Open(PortableDeviceAccessMode.ReadWrite);
@@ -93,7 +84,7 @@ namespace Brirodor.Tests.Wpd
         [Fact]
         public void DeviceWhoseFolderGoesAwayRaisesDeviceRemoved()
         {
-            string path = devices.Plug("USB#dev", "MC2", "Internal");
+            string path = Plug("USB#dev", "MC2", "Internal");
             manager.RefreshDeviceList();
             PortableDevice device = manager.GetDevices().Single();
             device.Open(PortableDeviceAccessMode.ReadWrite);
