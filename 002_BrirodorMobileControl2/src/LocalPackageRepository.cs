@@ -177,6 +177,7 @@ namespace Brirodor.MobileControl2
 
         private static void SaveToFile(Stream data, string fileName)
         {
+            using (data)
             using (var stream = new FileStream(fileName, FileMode.Create))
             {
                 data.CopyTo(stream);

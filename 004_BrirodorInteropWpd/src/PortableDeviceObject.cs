@@ -62,14 +62,12 @@ namespace Brirodor.Interop.Wpd {
             string fileName = System.IO.Path.GetFileName(path);
             string objectName = System.IO.Path.GetFileNameWithoutExtension(path);
 
-            // open a connection to the file
-            FileStream s = new FileStream(path, System.IO.FileMode.Open, FileAccess.Read);
-                        
-            // upload the data to the device
-            content.UploadNewObject(this, contentType, fileName, objectName, s);
-            
-            // don't forget to close the steam
-            s.Dispose();
+            // open a connection to the file; it is closed also when the upload throws
+            using (FileStream s = new FileStream(path, System.IO.FileMode.Open, FileAccess.Read))
+            {
+                // upload the data to the device
+                content.UploadNewObject(this, contentType, fileName, objectName, s);
+            }
         }
        
         public void Delete(PortableDeviceObject item) 

@@ -28,6 +28,7 @@ namespace Brirodor.MobileControl2.Update.View
             bitmap.BeginInit();
             MemoryStream memoryStream = new MemoryStream();
             image.Save(memoryStream, ImageFormat.Png);
+            memoryStream.Position = 0;
 
             bitmap.StreamSource = memoryStream;
 

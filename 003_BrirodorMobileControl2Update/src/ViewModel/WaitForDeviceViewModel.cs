@@ -162,6 +162,7 @@ namespace Brirodor.MobileControl2.Update.ViewModel
             catch (IO.IOException)
             {
                 Shell.ShowErrorMessage("Lost connection to device.");
+                ClearDevice();
                 Shell.CurrentContent = this;
             }
         }

@@ -40,9 +40,9 @@ namespace Brirodor.MobileControl2.Update.ViewModel
         }
 
         /// <summary>
-        /// Called when packages were successfully downloaded.
+        /// Called when downloading the packages finished.
         /// </summary>
-        /// <param name="packages">Collection of downloaded packages.</param>
+        /// <param name="packages">Collection of downloaded packages, or null when downloading failed.</param>
         /// <param name="deviceManager">Device manager supplied to constructor.</param>
         protected abstract void OnDownloadFinished(AndroidPackageCollection packages, PortableDeviceManager deviceManager);
     }
