@@ -32,8 +32,6 @@ namespace Brirodor.MobileControl2
         {
             try
             {
-                int webVersion = webRepository.Version;
-
                 // check if local repository is older
                 if (webRepository.Version > localRepository.Version)
                 {

@@ -32,14 +32,12 @@ namespace Brirodor.MobileControl2
 
         public override AndroidPackageCollection GetPackages()
         {
-            XDocument doc = EnsureDocument();
-            return GetPackages(doc);
+            return GetPackages(EnsureDocument());
         }
 
         public IEnumerable<WebAndroidPackage> GetWebPackages()
         {
-            XDocument doc = EnsureDocument();
-            return GetWebPackages(doc);
+            return GetWebPackages(EnsureDocument());
         }
 
         /// <summary>

@@ -44,10 +44,8 @@ namespace Brirodor.MobileControl2
                     .Attribute("url")
                     .Value;
 
-                var package = new WebAndroidPackage(name, code, versionName,
+                yield return new WebAndroidPackage(name, code, versionName,
                     packageUrl, iconUrl);
-
-                yield return package;
             }
         }
 

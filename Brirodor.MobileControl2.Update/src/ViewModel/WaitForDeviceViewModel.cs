@@ -144,10 +144,9 @@ namespace Brirodor.MobileControl2.Update.ViewModel
             {
                 if (device == null) throw new InvalidOperationException("Device is not available");
 
-                var apkInstallDirectories = device.Content.Items.First()
-                    .Items.Where(i => i.Name == "ApkInstall");
-
-                var apkInstallDirectory = apkInstallDirectories.SingleOrDefault();
+                var apkInstallDirectory = device.Content.Items.First()
+                    .Items.Where(i => i.Name == "ApkInstall")
+                    .SingleOrDefault();
 
                 if (apkInstallDirectory == null)
                 {

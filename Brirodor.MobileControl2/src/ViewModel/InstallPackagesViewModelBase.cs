@@ -119,8 +119,6 @@ namespace Brirodor.MobileControl2.ViewModel
         {
             using (Stream stream = package.GetData())
             {
-                string deviceFileName = package.FileName;
-
                 // check if this file exists and delete it
                 PortableDeviceObject existingObject = root.Items
                     .Where(i => i.OriginalFileName == package.FileName)
