@@ -75,19 +75,19 @@ namespace Brirodor.MobileControl2.Update
             // Create local package directory when first use this application.
             Directory.CreateDirectory(path);
 
-            DirectoryInfo dirinfo = new DirectoryInfo(path);
-            DirectorySecurity acl = dirinfo.GetAccessControl();
+            DirectoryInfo directoryInfo = new DirectoryInfo(path);
+            DirectorySecurity acl = directoryInfo.GetAccessControl();
 
-            SecurityIdentifier users = new SecurityIdentifier("S-1-1-0");
-            FileSystemAccessRule usersrule = new FileSystemAccessRule(users,
+            SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+            FileSystemAccessRule everyoneRule = new FileSystemAccessRule(everyone,
                             FileSystemRights.ReadData | FileSystemRights.WriteData | FileSystemRights.AppendData | FileSystemRights.ReadExtendedAttributes | FileSystemRights.WriteExtendedAttributes | FileSystemRights.ExecuteFile | FileSystemRights.DeleteSubdirectoriesAndFiles | FileSystemRights.ReadAttributes | FileSystemRights.WriteAttributes | FileSystemRights.Delete | FileSystemRights.ReadPermissions,
                             InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                             PropagationFlags.None,
                             AccessControlType.Allow);
 
-            acl.AddAccessRule(usersrule);
+            acl.AddAccessRule(everyoneRule);
 
-            dirinfo.SetAccessControl(acl);
+            directoryInfo.SetAccessControl(acl);
         }
     }
 }
