@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 namespace Brirodor.Interop.Wpd {
     public partial class PortableDevice : System.IDisposable {
@@ -67,7 +66,7 @@ namespace Brirodor.Interop.Wpd {
             }
         }
         
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing) {
                 ReleaseDevice();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 namespace Brirodor.Interop.Wpd {
     
@@ -58,7 +57,7 @@ namespace Brirodor.Interop.Wpd {
             }
         }
         
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing) {
                 ReleaseContent();

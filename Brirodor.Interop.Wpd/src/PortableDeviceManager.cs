@@ -1,5 +1,3 @@
-using System.Runtime.InteropServices; 
-
 namespace Brirodor.Interop.Wpd {
    
     public partial class PortableDeviceManager: System.IDisposable {
@@ -21,7 +19,7 @@ namespace Brirodor.Interop.Wpd {
         /// The native manager is released only on the explicit Dispose path. When disposing is
         /// false, nothing happens here.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing) {
                 ReleaseManager();

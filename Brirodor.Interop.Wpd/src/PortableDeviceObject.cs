@@ -140,7 +140,7 @@ namespace Brirodor.Interop.Wpd {
             }
         }
         
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing) {
                 ReleaseObjectID();
